@@ -1,4 +1,5 @@
 public partial class GuiCommunicator {
+	public interface IMessage {}
 	public class OptionMessage : IMessage {
 		private const string BACK_BOARD_COLOR_KEY="back_board_color";
 		private const string ENABLE_VIBRATE_KEY="enable_vibrate";

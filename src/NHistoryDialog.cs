@@ -120,9 +120,9 @@ class NHistoryDialog : MonoBehaviour {
 	public void OnDrag(Vector2 delta) {
 		if (_IsSwiped) return;
 		_IsSwiped=true;
-		// Both tests pass for a drag between -5 and 5, which pages back and then forward.
-		if (delta.x>-5f) OnPrevious();
-		if (delta.x<5f) OnNext();
+		// A right drag past 5 pages back, a left drag past -5 forward; shorter drags do nothing.
+		if (delta.x>5f) OnPrevious();
+		if (delta.x<-5f) OnNext();
 	}
 
 }

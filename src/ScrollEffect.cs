@@ -1,6 +1,6 @@
 using System.IO;
 using UnityEngine;
-using Calbezo.VStory.Text;
+using static Calbezo.VStory.Text;
 
 public class ScrollEffect : MonoBehaviour
 {

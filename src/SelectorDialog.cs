@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GuiCommunicator;
+using static GuiCommunicator;
 
 /**
  * Choice selector dialog class

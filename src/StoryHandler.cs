@@ -5,7 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Calbezo;
 using Object = UnityEngine.Object;
-using GuiCommunicator;
+using static GuiCommunicator;
 
 public class StoryHandler : MonoBehaviour
 {
@@ -161,6 +161,7 @@ public class StoryHandler : MonoBehaviour
 
             // set device info
             VEnvironement.Singleton().Assign(_Config);
+            VEnvironement.Singleton().AssignForDebug(_Config);
             
             // find a writable storage
             VConfig writableConfig = _Download.CheckWritableStorage(new string[]{Application.temporaryCachePath, Application.persistentDataPath});
@@ -755,9 +756,8 @@ public class StoryHandler : MonoBehaviour
         // character images
         string left = text.CharImgLeft;
         string right = text.CharImgRight;
-        // With one character it goes to the centre slot; the left image wins if both names are set
-        // but one is empty.
-        string center = (left != null)? left: right;
+        // With one character it goes to the centre slot, whichever side names it.
+        string center = string.IsNullOrEmpty(left)? right: left;
         int count = 0;
         // Empty names count as absent; two characters use the left and right slots.
         if (!string.IsNullOrEmpty(left))

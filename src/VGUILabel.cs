@@ -71,9 +71,8 @@ internal class VGuiLabel
 			GUI.Label(rect, c.ToString(), alreadyStyle);
 			
 			px += width;	
-			// Wraps only after a glyph passes the right edge, so a line can run one cell past
-			// startRect.width.
-			if (px > startRect.width) {
+			// Wraps when the next glyph would pass the right edge, so a line holds column glyphs.
+			if (px + width > startRect.width) {
 				px = 0;
 				cursorX++;
 			}
