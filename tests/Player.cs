@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using UnityEngine;
 
@@ -65,7 +66,7 @@ public sealed class Player : IDisposable
 		Stopwatch watch = Stopwatch.StartNew();
 		while (!condition())
 		{
-			if (watch.Elapsed.TotalSeconds > seconds) throw new TimeoutException("condition not met; screen:\n" + Host.PrintScreen());
+			if (watch.Elapsed.TotalSeconds > seconds) throw new TimeoutException("condition not met; screen:\n" + Host.PrintScreen() + (Server == null ? "" : string.Join("\n", Server.Requests)) + string.Join("\n", EngineHost.Output));
 			EngineHost.Frame();
 			Thread.Sleep(2);
 		}
@@ -96,19 +97,21 @@ public sealed class Player : IDisposable
 		Do("click " + (b.Rect.x + b.Rect.width / 2) + " " + (b.Rect.y + b.Rect.height / 2));
 	}
 
-	/// <summary>Taps until the text box shows a line containing the part.</summary>
-	public void ReadUntil(string part, int taps = 60)
+	/// <summary>Taps, a frame apart, until the condition holds.</summary>
+	public void TapUntil(Func<bool> condition, int taps = 600)
 	{
-		for (int i = 0; i < taps && (Text == null || !Text.Contains(part)); i++)
-		{
-			Tap();
-			Frames(25);
-		}
-		if (Text == null || !Text.Contains(part)) throw new Exception("never shown: " + part + "\n" + Host.PrintScreen());
+		for (int i = 0; i < taps && !condition(); i++) Tap();
+		if (!condition()) throw new Exception("condition not met; screen:\n" + Host.PrintScreen());
 	}
 
-	public bool Requested(string part) { lock (Server.Requests) return Server.Requests.Any(r => r.Contains(part)); }
+	/// <summary>Taps until the text box shows the whole of a line containing the part.</summary>
+	public void ReadUntil(string part)
+	{
+		TapUntil(() => Text != null && Text.Contains(part));
+	}
 
+	/// <summary>Whether the server got a request containing the part, form bodies decoded.</summary>
+	public bool Requested(string part) { lock (Server.Requests) return Server.Requests.Any(r => WebUtility.UrlDecode(r).Contains(part)); }
 	public void Dispose()
 	{
 		if (Server != null) Server.Stop();

@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Rules of the scripts that the jobs rest on: the handler's images, the history's paging and the label's wrap.</summary>
+public class RuleTests
+{
+	[Fact]
+	public void CentredCharacterIsTheOneNamedWhenTheOtherSideIsEmpty()
+	{
+		using (Player p = new Player().Start("110000011"))
+		{
+			p.Until(() => p.Text != null);
+			p.ReadUntil("Mia: Good morning!");
+			Assert.Equal("chara01", p.Texture("CharacterCenter"));
+			Assert.Null(p.Texture("CharacterLeft"));
+			Assert.Null(p.Texture("CharacterRight"));
+		}
+	}
+
+	[Fact]
+	public void HistoryDragPagesByDirectionAndShortDragsDoNothing()
+	{
+		using (Player p = new Player(server: false))
+		{
+			p.Host.Start(p.Config("110000013", "http://127.0.0.1:9/"));
+			NHistoryDialog.Singleton().Show(new List<string> { "first", "second", "third" });
+			string[] shown = new[] { "20,0", "20,0", "3,0", "-3,0", "-20,0" }.Select(drag => {
+				p.Do("send NHistoryDialog OnPress true");
+				p.Do("send NHistoryDialog OnDrag " + drag);
+				p.Frames(1);
+				return p.Text;
+			}).ToArray();
+			Assert.Equal(new[] { "second", "first", "first", "first", "second" }, shown);
+		}
+	}
+
+	class LabelScript : MonoBehaviour
+	{
+		void OnGUI() { VGuiLabel.Show(new Rect(0, 0, 50, 100), "abcdefghij", new GUIStyle { fontSize = 10 }); }
+	}
+
+	[Fact]
+	public void LabelWrapsWhenTheNextGlyphWouldPassTheRightEdge()
+	{
+		EngineHost.Reset();
+		VGuiLabel.AreOneByteCharacters = false;
+		new GameObject("label").AddComponent<LabelScript>();
+		EngineHost.Frame();
+		List<GUI.Drawing> glyphs = EngineHost.Drawn.ToList();
+		Assert.All(glyphs, g => Assert.True(g.Rect.x < 50));
+		Assert.Equal(new[] { 0f, 0f, 0f, 0f, 0f, 12f, 12f, 12f, 12f, 12f }, glyphs.Select(g => g.Rect.y).ToArray());
+		EngineHost.Reset();
+	}
+}
