@@ -60,15 +60,6 @@ namespace NetworkTests
 				return Server.Requests[Server.Requests.Count - 1];
 			}
 		}
-		
-		protected static int ClosedPort()
-		{
-			TcpListener tcp = new TcpListener(IPAddress.Loopback, 0);
-			tcp.Start();
-			int port = ((IPEndPoint)tcp.LocalEndpoint).Port;
-			tcp.Stop();
-			return port;
-		}
 	}
 	
 	public class CacheTests : ServerTest
@@ -190,7 +181,7 @@ namespace NetworkTests
 			ApiClient api = ApiClient.Factory();
 			api.Set(VConfig.SCENARIO_PARAM, "105");
 			
-			Assert.Null(api.RequestByPost("http://127.0.0.1:" + ClosedPort() + "/" + VConfig.PLAY_CHECK_CGI));
+			Assert.Null(api.RequestByPost("http://127.0.0.1:" + GameServer.FreePort() + "/" + VConfig.PLAY_CHECK_CGI));
 		}
 	}
 	

@@ -24,7 +24,7 @@ public class RuleTests
 	{
 		using (Player p = new Player(server: false))
 		{
-			p.Host.Start(p.Config("110000013", "http://127.0.0.1:9/"));
+			p.Host.Start(p.Config("110000013", "http://127.0.0.1:" + GameServer.FreePort() + "/"));
 			NHistoryDialog.Singleton().Show(new List<string> { "first", "second", "third" });
 			string[] shown = new[] { "20,0", "20,0", "3,0", "-3,0", "-20,0" }.Select(drag => {
 				p.Do("send NHistoryDialog OnPress true");

@@ -43,7 +43,7 @@ public class StoryJobTests
 	{
 		using (Player p = new Player(server: false))
 		{
-			p.Host.Start(p.Config("110000013", "http://127.0.0.1:9/"));
+			p.Host.Start(p.Config("110000013", "http://127.0.0.1:" + GameServer.FreePort() + "/"));
 			p.Until(() => p.Text != null);
 			p.ReadUntil("This story comes with the app.");
 			Assert.Equal("bg04", p.Texture("Background"));

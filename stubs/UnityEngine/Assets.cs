@@ -125,15 +125,12 @@ namespace UnityEngine
 	{
 		public AudioClip clip;
 		public float volume = 1f;
-		public bool isPlaying { get; private set; }
-
 		public void Play()
 		{
-			isPlaying = true;
 			MonoBehaviour.print("AudioSource.Play: " + (clip == null ? "(no clip)" : clip.name));
 		}
 
-		public void Stop() { isPlaying = false; }
+		public void Stop() {}
 	}
 
 	/// <summary>Reads file:// URLs only.</summary>

@@ -64,7 +64,6 @@ namespace UnityEngine
 			public string Kind;
 			public Rect Rect;
 			public string Text;
-			public override string ToString() { return Kind + " " + Rect + " " + Text; }
 		}
 
 		public static Color color = new Color(1, 1, 1);

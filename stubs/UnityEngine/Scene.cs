@@ -56,8 +56,6 @@ namespace UnityEngine
 		private bool _Active = true;
 		public Transform transform { get; private set; }
 
-		public GameObject() : this("New Game Object") {}
-
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -116,7 +114,6 @@ namespace UnityEngine
 		public GUITexture guiTexture { get { return gameObject.guiTexture; } }
 		public GUIText guiText { get { return gameObject.guiText; } }
 		public AudioSource audio { get { return gameObject.audio; } }
-		public T GetComponent<T>() where T : class { return gameObject.GetComponent<T>(); }
 	}
 
 	public class Transform : Component
@@ -133,10 +130,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Behaviour : Component
-	{
-		public bool enabled = true;
-	}
+	public class Behaviour : Component {}
 
 	public class MonoBehaviour : Behaviour
 	{
@@ -145,20 +139,16 @@ namespace UnityEngine
 		public static void print(object message) { EngineHost.Print(message == null ? "Null" : message.ToString()); }
 
 		/// <summary>Runs the routine up to its first yield now, then one step a frame.</summary>
-		public Coroutine StartCoroutine(IEnumerator routine)
+		public void StartCoroutine(IEnumerator routine)
 		{
 			EngineHost.Step(this, routine);
-			return new Coroutine();
 		}
 
-		public Coroutine StartCoroutine(string methodName)
+		public void StartCoroutine(string methodName)
 		{
-			MethodInfo m = EngineHost.FindMethod(GetType(), methodName, 0);
-			return StartCoroutine((IEnumerator)m.Invoke(this, null));
+			StartCoroutine((IEnumerator)EngineHost.FindMethod(GetType(), methodName, 0).Invoke(this, null));
 		}
 	}
-
-	public class Coroutine {}
 
 	/// <summary>
 	/// The host's side of the engine stand-in: runs frames, empties the scene, takes clicks and typing,
@@ -172,8 +162,6 @@ namespace UnityEngine
 		public static string ResourcesFolder;
 		public static bool IsQuit;
 		public static int FrameCount;
-
-		public static IEnumerable<GameObject> SceneObjects { get { return Objects.ToArray(); } }
 
 		public static void Print(string line)
 		{
@@ -206,7 +194,7 @@ namespace UnityEngine
 			foreach (GameObject go in Objects.ToArray())
 				if (go.activeInHierarchy)
 					foreach (Component c in go.Components.ToArray())
-						if (c is MonoBehaviour mb && mb.enabled) active.Add(mb);
+						if (c is MonoBehaviour mb) active.Add(mb);
 			foreach (MonoBehaviour mb in active)
 			{
 				if (mb._Started || mb._Destroyed) continue;

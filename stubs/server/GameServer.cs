@@ -65,7 +65,10 @@ public class GameServer
 		_Listener = null;
 	}
 	
-	private static int FreePort()
+	/// <summary>
+	/// A port nothing listens on now.
+	/// </summary>
+	public static int FreePort()
 	{
 		TcpListener tcp = new TcpListener(IPAddress.Loopback, 0);
 		tcp.Start();
