@@ -115,11 +115,18 @@ public class Host
 		List<string> shownTextures = new List<string>();
 		foreach (string name in new[] { "Background", "CharacterLeft", "CharacterCenter", "CharacterRight", "AccessoryBack", "AccessoryFront", "ScrollEffect" })
 		{
-			GameObject go = GameObject.Find(name);
-			Texture t = go.renderer != null ? go.renderer.material.mainTexture : go.guiTexture.texture;
-			if (go.activeInHierarchy && t != null) shownTextures.Add(name + "=" + t.name + "(" + t.width + "x" + t.height + ")");
+			Texture t = ShownTexture(name);
+			if (t != null) shownTextures.Add(name + "=" + t.name + "(" + t.width + "x" + t.height + ")");
 		}
 		sb.Append("  textures: ").Append(string.Join(", ", shownTextures)).Append('\n');
 		return sb.ToString();
+	}
+
+	/// <summary>The texture a display object shows: its material's or its GUITexture's; null while it is hidden.</summary>
+	public static Texture ShownTexture(string name)
+	{
+		GameObject go = GameObject.Find(name);
+		Texture t = go.renderer != null ? go.renderer.material.mainTexture : go.guiTexture.texture;
+		return go.activeInHierarchy ? t : null;
 	}
 }

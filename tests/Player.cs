@@ -86,9 +86,8 @@ public sealed class Player : IDisposable
 
 	public string Texture(string name)
 	{
-		GameObject go = GameObject.Find(name);
-		Texture t = go.renderer != null ? go.renderer.material.mainTexture : go.guiTexture.texture;
-		return go.activeInHierarchy && t != null ? t.name : null;
+		Texture t = Host.ShownTexture(name);
+		return t != null ? t.name : null;
 	}
 
 	public void ClickButton(string text)
