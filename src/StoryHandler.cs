@@ -585,6 +585,7 @@ public class StoryHandler : MonoBehaviour
         _LineNo = 0;
         
         // assign text dirs.
+        _TextDialog.SetBigFont(text.FontSize == VStory.Text.Size.Big);
         AssignStoryLine(text);
         
         // assign image
@@ -626,8 +627,6 @@ public class StoryHandler : MonoBehaviour
         {
             FlashEffect.Singleton().On();
         }
-        
-        _TextDialog.SetBigFont(text.FontSize == VStory.Text.Size.Big);
         
         if(text.IsCharacterVibrating)
         {
@@ -914,7 +913,7 @@ public class StoryHandler : MonoBehaviour
         ClearTextures();
         Option.ChangeAuto2Manual();
         _TextDialog.Write(string.Empty);
-        _TextDialog.StreamSpeed = Option.CurrentSpeedValue;
+        AssignTextStream();
         _MenuDialog.Hide();
         _Download.ClearWork();
         _AudioPlayer.Unload();

@@ -119,7 +119,7 @@ internal class VGuiLabel
 			{
 				if (result.Length == 0 || result.EndsWith("\n"))
 				{
-					result = word;
+					result += word;
 					length = word.Length;
 				}
 				else 

@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Rules of the scripts that the jobs rest on: the handler's images, the history's paging and the label's wrap.</summary>
+/// <summary>Rules of the scripts that the jobs rest on: the handler's images and text stream, the history's paging and the label's wrap.</summary>
 public class RuleTests
 {
 	[Fact]
@@ -52,5 +52,40 @@ public class RuleTests
 		Assert.All(glyphs, g => Assert.True(g.Rect.x < 50));
 		Assert.Equal(new[] { 0f, 0f, 0f, 0f, 0f, 12f, 12f, 12f, 12f, 12f }, glyphs.Select(g => g.Rect.y).ToArray());
 		EngineHost.Reset();
+	}
+
+	[Fact]
+	public void AddNewLineKeepsTheTextBeforeALineBreak()
+	{
+		string text = VGuiLabel.AddNewLine(new Rect(0, 0, 320, 100), "Mia: Good morning!\n How are you today?", new GUIStyle { fontSize = 16 });
+		Assert.Equal("Mia: Good morning!\nHow are you today?", text);
+	}
+
+	[Fact]
+	public void ANewLoadAfterAutoAdvancesAFullyStreamedLineAtOneTap()
+	{
+		using (Player p = new Player().Start("110000011"))
+		{
+			p.Until(() => p.Text != null);
+			p.Do("send NMenuDialog OnPressAuto");
+			p.Do("send StoryHandler Load " + p.Config("110000011"));
+			p.Until(() => p.Text != null);
+			p.Frames(60);
+			p.Tap();
+			p.Frames(60);
+			Assert.StartsWith("A letter lies", p.Text);
+		}
+	}
+
+	[Fact]
+	public void ABigTextsFirstLineIsWrappedForTheBigSize()
+	{
+		using (Player p = new Player().Start("110000011"))
+		{
+			p.Until(() => p.Text != null);
+			p.ReadUntil("OPEN IT!");
+			p.Frames(60);
+			Assert.Equal("OPEN IT! OPEN THE LETTER BEFORE THE\nSTORM COMES!", p.Text);
+		}
 	}
 }
