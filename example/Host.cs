@@ -7,7 +7,7 @@ using UnityEngine;
 
 /// <summary>
 /// Does the Android host app's part: names the folders, builds the scene, hands StoryHandler its
-/// config and passes the user's commands on as NGUI presses, touches, clicks and typing.
+/// config and passes the user's commands on as NGUI presses, clicks and typing.
 /// </summary>
 public class Host
 {
@@ -52,11 +52,6 @@ public class Host
 			GameObject.Find("OptionSlider").GetComponent<UISlider>().value = Number(w[1]);
 			GameObject.Find("NOptionDialog").SendMessage("OnSliderChange");
 			break;
-		case "touch":
-			TouchPhase phase = (TouchPhase)Enum.Parse(typeof(TouchPhase), w[3], true);
-			Input.touches = new Touch[] { new Touch { position = new Vector2(Number(w[1]), Number(w[2])), phase = phase } };
-			Frame();
-			break;
 		case "click":
 			EngineHost.Click(Number(w[1]), Number(w[2]));
 			Frame();
@@ -74,7 +69,7 @@ public class Host
 		case "quit":
 			return false;
 		default:
-			Console.WriteLine("commands: send OBJECT METHOD [ARG], slide VALUE, touch X Y PHASE, click X Y, type TEXT, wait N, screen, quit");
+			Console.WriteLine("commands: send OBJECT METHOD [ARG], slide VALUE, click X Y, type TEXT, wait N, screen, quit");
 			break;
 		}
 		return !EngineHost.IsQuit;

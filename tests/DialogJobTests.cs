@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-	/// <summary>The jobs of the menu and the dialogs it opens (JOBS.md 8 to 13), and the host's quit (17).</summary>
+	/// <summary>The jobs of the menu and the dialogs it opens (options, skip, auto, history, finish), and the host's quit.</summary>
 	public class DialogJobTests
 	{
 		static float MenuX { get { return GameObject.Find("NMenuDialog").transform.localPosition.x; } }

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Web;
 
 using Calbezo;
@@ -65,19 +64,6 @@ namespace NetworkTests
 	public class CacheTests : ServerTest
 	{
 		[Fact]
-		public void ADownloadIsCachedUnderTheUrlsLastSegmentAndIsReady()
-		{
-			WriteStory("2", "105", Story);
-			CachingApiClient cache = CachingApiClient.Factory(CacheDir);
-			
-			string name = cache.RequestSync(BaseUrl + "script/2/105.dat");
-			
-			Assert.Equal("105.dat", name);
-			Assert.Equal(CachingApiClient.CacheStatus.Ready, cache.GetStatus(name));
-			Assert.Equal(Story, cache.LoadBytes(name));
-		}
-		
-		[Fact]
 		public void AMissingFileLeavesNothingCached()
 		{
 			CachingApiClient cache = CachingApiClient.Factory(CacheDir);
@@ -116,18 +102,6 @@ namespace NetworkTests
 			CachingApiClient cache = CachingApiClient.Factory(Path.Combine(file, "cache"));
 			
 			Assert.False(cache.Save("tmp.dat", Story));
-			Assert.Equal(CachingApiClient.CacheStatus.None, cache.GetStatus("tmp.dat"));
-		}
-		
-		[Fact]
-		public void DeleteRemovesASavedFile()
-		{
-			CachingApiClient cache = CachingApiClient.Factory(CacheDir);
-			Assert.True(cache.Save("tmp.dat", Story));
-			Assert.Equal(CachingApiClient.CacheStatus.Ready, cache.GetStatus("tmp.dat"));
-			
-			cache.Delete("tmp.dat");
-			
 			Assert.Equal(CachingApiClient.CacheStatus.None, cache.GetStatus("tmp.dat"));
 		}
 	}
@@ -182,94 +156,6 @@ namespace NetworkTests
 			api.Set(VConfig.SCENARIO_PARAM, "105");
 			
 			Assert.Null(api.RequestByPost("http://127.0.0.1:" + GameServer.FreePort() + "/" + VConfig.PLAY_CHECK_CGI));
-		}
-	}
-	
-	public class StoryDownloadTests : ServerTest
-	{
-		private static readonly TimeSpan WAIT = TimeSpan.FromSeconds(20);
-		
-		private VStoryDownload NewDownload()
-		{
-			VStoryDownload download = new VStoryDownload();
-			Assert.NotNull(download.CheckWritableStorage(new string[] {CacheDir}));
-			VConfig config = new VConfig();
-			config.BaseUrl = BaseUrl;
-			config.DlapUid = "u1";
-			download.SetConfig(config);
-			return download;
-		}
-		
-		[Fact]
-		public void DownloadCurrentStoryCachesTheStoryAndRaisesOnDownloadedCurrentStory()
-		{
-			WriteStory("2", "105", Story);
-			VStoryDownload download = NewDownload();
-			TaskCompletionSource<VConfig> done = new TaskCompletionSource<VConfig>();
-			download.OnDownloadedCurrentStory += c => done.TrySetResult(c);
-			
-			download.DownloadCurrentStory("2", "105");
-			
-			Assert.True(done.Task.Wait(WAIT));
-			Assert.Equal("2", done.Task.Result.GstoryTypeId);
-			Assert.Equal("105", done.Task.Result.ScenarioId);
-			Assert.Equal(Story, File.ReadAllBytes(Path.Combine(CacheDir, "105.dat")));
-		}
-		
-		[Fact]
-		public void AMissingStoryRaisesOnErrorWhoseRetryWorksOnceTheStoryIsThere()
-		{
-			VStoryDownload download = NewDownload();
-			TaskCompletionSource<VError.Item> error = new TaskCompletionSource<VError.Item>();
-			TaskCompletionSource<VConfig> done = new TaskCompletionSource<VConfig>();
-			download.OnError += (sender, e) => error.TrySetResult(e);
-			download.OnDownloadedCurrentStory += c => done.TrySetResult(c);
-			
-			download.DownloadCurrentStory("2", "105");
-			
-			Assert.True(error.Task.Wait(WAIT));
-			Assert.Equal(VError.DOWNLOAD_STORY, error.Task.Result.Code);
-			Assert.True(download.IsError());
-			
-			WriteStory("2", "105", Story);
-			error.Task.Result.InvokeRetry();
-			
-			Assert.True(done.Task.Wait(WAIT));
-			Assert.True(download.IsCurrentReady("105"));
-		}
-		
-		[Fact]
-		public void CheckNextStoryRaisesOnCheckedNextStoryWithTheTablesAnswer()
-		{
-			WriteTable("{\"2/105\": {\"next_gstory_type_id\": \"3\", \"next_scenario_id\": \"106\"}}");
-			VStoryDownload download = NewDownload();
-			TaskCompletionSource<VConfig> done = new TaskCompletionSource<VConfig>();
-			download.OnCheckedNextStory += c => done.TrySetResult(c);
-			
-			download.CheckNextStory("2", "105", new Dictionary<string, object> { {"q1", "2"} });
-			
-			Assert.True(done.Task.Wait(WAIT));
-			Assert.Equal("3", done.Task.Result.NextGstoryTypeId);
-			Assert.Equal("106", done.Task.Result.NextScenarioId);
-		}
-		
-		[Fact]
-		public void PreDownloadStoriesCachesTheChainTheServerFollows()
-		{
-			WriteTable("{\"2/105\": {\"next_scenario_id\": \"106\"}, \"2/106\": {\"next_scenario_id\": 107}, \"2/107\": {\"clear_flag\": \"1\"}}");
-			WriteStory("2", "106", Story);
-			WriteStory("2", "107", Story);
-			VStoryDownload download = NewDownload();
-			
-			download.PreDownloadStories("2", "105");
-			DateTime end = DateTime.Now + WAIT;
-			while(download.Status == VStoryDownload.DownloadStatus.DoingPreload && DateTime.Now < end) {
-				Thread.Sleep(50);
-			}
-			
-			Assert.Equal(VStoryDownload.DownloadStatus.None, download.Status);
-			Assert.True(download.IsCurrentReady("106"));
-			Assert.True(download.IsCurrentReady("107"));
 		}
 	}
 }

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The jobs of ../shared/JOBS.md from the host's config to the end of a story, through the example's scene.</summary>
+/// <summary>The jobs from the host's config to the end of a story (config, server and bundled stories, reading, effects, choices, next story, errors, no storage, debug window), through the example's scene.</summary>
 public class StoryJobTests
 {
 	[Fact]

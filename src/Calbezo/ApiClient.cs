@@ -49,8 +49,8 @@ namespace Calbezo
 			foreach(KeyValuePair<string, string> p in _Params) {
 				query += (query.Length == 0 ? "" : "&") + Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value);
 			}
-			if(query.Length > 0 && url != null) {
-				url += (url.IndexOf('?') < 0 ? "?" : "&") + query;
+			if(query.Length > 0) {
+				url += "?" + query;
 			}
 			return Request(HttpMethod.Get, url, null);
 		}

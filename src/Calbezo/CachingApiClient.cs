@@ -30,14 +30,13 @@ namespace Calbezo
 		}
 		
 		/// <summary>
-		/// One client per folder. Null gives the client made last, or a client with no folder, in
-		/// which nothing is ever cached, when none was made yet.
+		/// One client per folder. Null gives the client made last.
 		/// </summary>
 		public static CachingApiClient Factory(string dir)
 		{
 			lock(_Clients) {
 				if(dir == null) {
-					return _Last ?? new CachingApiClient(null);
+					return _Last;
 				}
 				CachingApiClient client;
 				if(!_Clients.TryGetValue(dir, out client)) {
@@ -184,8 +183,6 @@ namespace Calbezo
 		private static string NameOf(string url)
 		{
 			if(url == null) return null;
-			int query = url.IndexOfAny(new char[] {'?', '#'});
-			if(query >= 0) url = url.Substring(0, query);
 			string name = url.Substring(url.LastIndexOf('/') + 1);
 			return name.Length > 0 ? name : null;
 		}

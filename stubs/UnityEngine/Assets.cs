@@ -168,15 +168,7 @@ namespace UnityEngine
 				byte[] data = File.ReadAllBytes(file);
 				switch (Path.GetExtension(file).ToLowerInvariant())
 				{
-				case ".png":
-				case ".jpg":
-					Texture2D t = new Texture2D(2, 2);
-					t.LoadImage(data);
-					t.name = name;
-					return t;
 				case ".wav":
-				case ".mp3":
-				case ".ogg":
 					return new AudioClip { name = name, Data = data };
 				default:
 					return new TextAsset { name = name, bytes = data };

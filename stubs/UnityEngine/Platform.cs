@@ -20,10 +20,10 @@ namespace UnityEngine
 		public Vector2 position { get; set; }
 	}
 
-	/// <summary>The host sets the touches of the next frame; the mouse is never pressed.</summary>
+	/// <summary>No touch ever arrives and the mouse is never pressed.</summary>
 	public static class Input
 	{
-		public static Touch[] touches = new Touch[0];
+		public static readonly Touch[] touches = new Touch[0];
 		public static int touchCount { get { return touches.Length; } }
 		public static Vector3 mousePosition { get { return new Vector3(0, 0); } }
 		public static bool GetMouseButtonDown(int button) { return false; }

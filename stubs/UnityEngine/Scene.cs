@@ -110,9 +110,7 @@ namespace UnityEngine
 	{
 		public GameObject gameObject { get; internal set; }
 		public Transform transform { get { return gameObject.transform; } }
-		public Renderer renderer { get { return gameObject.renderer; } }
 		public GUITexture guiTexture { get { return gameObject.guiTexture; } }
-		public GUIText guiText { get { return gameObject.guiText; } }
 		public AudioSource audio { get { return gameObject.audio; } }
 	}
 
@@ -181,7 +179,6 @@ namespace UnityEngine
 			_Coroutines.Clear();
 			lock (Output) Output.Clear();
 			GUI.Reset();
-			Input.touches = new Touch[0];
 			PlayerPrefs.Reset();
 			IsQuit = false;
 			FrameCount = 0;
@@ -215,7 +212,6 @@ namespace UnityEngine
 			foreach (MonoBehaviour mb in active)
 				if (mb.gameObject.activeInHierarchy && !mb._Destroyed) Invoke(mb, "OnGUI", null);
 			GUI.EndFrame();
-			Input.touches = new Touch[0];
 			FrameCount++;
 		}
 
