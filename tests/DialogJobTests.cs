@@ -13,9 +13,6 @@ namespace Tests
 
 		static Color Color(string sprite) { return GameObject.Find(sprite).GetComponent<UISprite>().color; }
 
-		/// <summary>The text once its line has streamed out in manual mode.</summary>
-		static string Settled(Player p) { p.Frames(60); return p.Text; }
-
 		[Fact]
 		public void MenuSlidesOpenStopsSkipAndATapClosesIt()
 		{
@@ -40,7 +37,7 @@ namespace Tests
 				Assert.False(NMenuDialog.Singleton().IsShown());
 				Assert.Equal(0f, MenuX, 2);
 				// neither skip nor the closing tap moved the story on
-				Assert.StartsWith("The morning sun", Settled(p));
+				Assert.StartsWith("The morning sun", p.Settled());
 
 				p.Do("send NMenuDialog OnPress true");
 				p.Frames(20);
@@ -105,7 +102,7 @@ namespace Tests
 
 				p.Tap();
 				Assert.False(p.Active("SkipPanel"));
-				string line = Settled(p);
+				string line = p.Settled();
 				p.Frames(120);
 				Assert.Equal(line, p.Text);
 			}
@@ -135,7 +132,7 @@ namespace Tests
 
 				p.Tap();
 				Assert.False(p.Active("AutoPanel"));
-				string line = Settled(p);
+				string line = p.Settled();
 				p.Frames(450);
 				Assert.Equal(line, p.Text);
 			}
@@ -186,10 +183,9 @@ namespace Tests
 				Assert.True(p.Active("FinishPanel"));
 				p.Do("send NFinishDialog OnNo");
 				Assert.False(p.Active("FinishPanel"));
-				Settled(p);
+				p.Settled();
 				p.Tap();
-				p.Frames(60);
-				Assert.StartsWith("A letter lies", p.Text);
+				Assert.StartsWith("A letter lies", p.Settled());
 				Assert.False(p.Printed("startActivity"));
 
 				p.Do("send NMenuDialog OnPressFinish");

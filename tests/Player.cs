@@ -60,6 +60,9 @@ public sealed class Player : IDisposable
 	public void Tap() { Do("send NGameDialog OnPress true"); Frames(1); }
 	public void Frames(int n) { Do("wait " + n); }
 
+	/// <summary>The text once its line has streamed out in manual mode.</summary>
+	public string Settled() { Frames(60); return Text; }
+
 	/// <summary>Runs frames until the condition holds, failing after the time given.</summary>
 	public void Until(Func<bool> condition, int seconds = 15)
 	{

@@ -70,10 +70,9 @@ public class RuleTests
 			p.Do("send NMenuDialog OnPressAuto");
 			p.Do("send StoryHandler Load " + p.Config("110000011"));
 			p.Until(() => p.Text != null);
-			p.Frames(60);
+			p.Settled();
 			p.Tap();
-			p.Frames(60);
-			Assert.StartsWith("A letter lies", p.Text);
+			Assert.StartsWith("A letter lies", p.Settled());
 		}
 	}
 
@@ -84,8 +83,7 @@ public class RuleTests
 		{
 			p.Until(() => p.Text != null);
 			p.ReadUntil("OPEN IT!");
-			p.Frames(60);
-			Assert.Equal("OPEN IT! OPEN THE LETTER BEFORE THE\nSTORM COMES!", p.Text);
+			Assert.Equal("OPEN IT! OPEN THE LETTER BEFORE THE\nSTORM COMES!", p.Settled());
 		}
 	}
 }
