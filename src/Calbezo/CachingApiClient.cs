@@ -159,7 +159,7 @@ namespace Calbezo
 				names.UnionWith(_Requesting);
 			}
 			try {
-				if(_Dir != null && Directory.Exists(_Dir)) {
+				if(Directory.Exists(_Dir)) {
 					foreach(string path in Directory.GetFiles(_Dir)) {
 						names.Add(Path.GetFileName(path));
 					}

@@ -16,8 +16,8 @@ namespace UnityEngine
 
 	public struct Touch
 	{
-		public TouchPhase phase { get; set; }
-		public Vector2 position { get; set; }
+		public TouchPhase phase { get; }
+		public Vector2 position { get; }
 	}
 
 	/// <summary>No touch ever arrives and the mouse is never pressed.</summary>
