@@ -208,18 +208,16 @@ namespace Tests
 		[Fact]
 		public void EndOrMissingNextSheetFinishes()
 		{
-			_Player.SelectSheet(3);
-			_Player.Next();
-			Assert.Equal(VStoryPlayer.PlayerStatus.Finished, _Player.Status);
-			Assert.Null(_Player.CurrentBand);
-			
-			VStoryPlayer other = new VStoryPlayer();
-			other.LoadConfig(new VConfig { TempDir = _Dir });
-			other.LoadStory(StoryLoaderTests.Load(STORY));
-			other.SelectSheet(4);
-			other.Next();
-			Assert.Equal(VStoryPlayer.PlayerStatus.Finished, other.Status);
-			Assert.Null(other.CurrentBand);
+			foreach (int sheet in new[] { 3, 4 })
+			{
+				VStoryPlayer player = new VStoryPlayer();
+				player.LoadConfig(new VConfig { TempDir = _Dir });
+				player.LoadStory(StoryLoaderTests.Load(STORY));
+				player.SelectSheet(sheet);
+				player.Next();
+				Assert.Equal(VStoryPlayer.PlayerStatus.Finished, player.Status);
+				Assert.Null(player.CurrentBand);
+			}
 		}
 		
 		[Fact]
