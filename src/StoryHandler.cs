@@ -911,9 +911,8 @@ public class StoryHandler : MonoBehaviour
         AssignTextureOnGameObject(BackgroundObj, LoadingImage);
         ClearTextImages();
         ClearTextures();
-        Option.ChangeAuto2Manual();
+        ChangeAuto2Manual();
         _TextDialog.Write(string.Empty);
-        AssignTextStream();
         _MenuDialog.Hide();
         _Download.ClearWork();
         _AudioPlayer.Unload();

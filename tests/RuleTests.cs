@@ -62,7 +62,7 @@ public class RuleTests
 	}
 
 	[Fact]
-	public void ANewLoadAfterAutoAdvancesAFullyStreamedLineAtOneTap()
+	public void ANewLoadAfterAutoHidesTheAutoPanelAndAdvancesAFullyStreamedLineAtOneTap()
 	{
 		using (Player p = new Player().Start("110000011"))
 		{
@@ -70,6 +70,7 @@ public class RuleTests
 			p.Do("send NMenuDialog OnPressAuto");
 			p.Do("send StoryHandler Load " + p.Config("110000011"));
 			p.Until(() => p.Text != null);
+			Assert.False(p.Active("AutoPanel"));
 			p.Settled();
 			p.Tap();
 			Assert.StartsWith("A letter lies", p.Settled());
