@@ -5,16 +5,16 @@ using System.Reflection;
 
 public class BaseDialog : MonoBehaviour
 {
-	public static BaseDialog Singleton()
+	public static T Singleton<T>() where T : BaseDialog
 	{
-		Type type = MethodInfo.GetCurrentMethod().DeclaringType;
+		Type type = typeof(T);
 		foreach(BaseDialog item in _Instances)
 		{
-			if(item.GetType() == type) { return item; }
+			if(item is T) { return (T)item; }
 		}
 
 		//	登録されていなければシーンから探して登録してから返す
-		BaseDialog dialog =FindObjectOfType(type) as BaseDialog;
+		T dialog =FindObjectOfType(type) as T;
 		if(dialog != null) { _Instances.Add(dialog); }
 		return dialog;
 	}

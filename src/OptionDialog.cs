@@ -153,7 +153,7 @@ public class OptionDialog : MonoBehaviour {
 			offColor=new Color(0.7f,0.5f,0.5f);
 		}
 		Rect onLabRect=MakeFitRect(p,y,bh,OnImage);
-		Rect offLabRect=MakeFitRect(p+s+onLabRect.width,y,bh,OnImage);
+		Rect offLabRect=MakeFitRect(p+s+onLabRect.width,y,bh,OffImage);
 		bk=GUI.color;
 		GUI.color=onColor;
 		if (GUI.Button(onLabRect,string.Empty,_OnStyle)) {

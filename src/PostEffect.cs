@@ -25,11 +25,14 @@ public class PostEffect : MonoBehaviour
 	}
 
 	void OnRenderImage(RenderTexture source, RenderTexture destination) {
-		// With no effect set nothing is blitted to the destination.
+		// With no effect set the image is copied to the destination unchanged.
 		if (Effect!=null) {
 			Material material=Effect.GetMaterial();
 			material.SetFloat("_Step",Effect.GetStepValue());
 			Graphics.Blit(source,destination,material);
+		}
+		else {
+			Graphics.Blit(source,destination);
 		}
 	}
 

@@ -48,9 +48,12 @@ public class SoundEffectPlayer : MonoBehaviour {
         }
         if (_Instance == null)
         {
-            // Fallback when none is in the scene; this instance never runs Start, so its audio
-            // source and clips stay unset.
-            _Instance = new SoundEffectPlayer();
+            // Fallback when none is in the scene: an object of its own with an audio source,
+            // started at once so that the Play methods can be called straight away.
+            GameObject go = new GameObject(typeof(SoundEffectPlayer).Name);
+            go.AddComponent<AudioSource>();
+            _Instance = go.AddComponent<SoundEffectPlayer>();
+            _Instance.Start();
         }
         return _Instance;
     }

@@ -941,6 +941,7 @@ public class StoryHandler : MonoBehaviour
             unityActivity.Call("startActivity", intent);    
             intent.Dispose();
             unityActivity.Dispose();
+            playerClass.Dispose();
         }
         catch (System.Exception e)
         {

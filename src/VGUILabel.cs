@@ -13,8 +13,8 @@ internal class VGuiLabel
 	{
 		if (string.IsNullOrEmpty(str)) 	{	return;	}
 	
-		// A zero width would make column 0 and the division below would throw.
-		if (startRect.width == 0) {	return;	}
+		// A width under one glyph would make column 0 and the division below would throw.
+		if (startRect.width == 0 || startRect.width < style.fontSize) {	return;	}
 	
 		const float LHRatio = 1.2f;
 		
@@ -41,9 +41,9 @@ internal class VGuiLabel
 		
 		if (style.alignment == TextAnchor.UpperLeft) {
 		} else if (style.alignment == TextAnchor.MiddleLeft) {
-			y -= (startRect.height - lineHeight*line) / 2;
+			y += (startRect.height - lineHeight*line) / 2;
 		} else if (style.alignment == TextAnchor.LowerLeft) {
-			y -= (startRect.height - lineHeight*line) ;
+			y += (startRect.height - lineHeight*line) ;
 		}
 		
 		// レイアウトの問題なので、左寄せ上寄せのみ
@@ -87,9 +87,8 @@ internal class VGuiLabel
 			return AreOneByteCharacters;
 		}
 		
-		var match = (new Regex("[\u0001-\u007F]+")).Match(input);
-		if (match.Success
-			&& (input.Length * 0.9f < match.Value.Length)) // 半角文字率が 90% 以上
+		int oneByteCount = (new Regex("[\u0001-\u007F]")).Matches(input).Count;
+		if (input.Length * 0.9f < oneByteCount) // 半角文字率が 90% 以上
 		{
 			// 半角であると判定
 			AreOneByteCharacters = true;
@@ -115,7 +114,7 @@ internal class VGuiLabel
 		float length = -1;
 		foreach (string word in words)
 		{
-			if ( charactersOnRect > length + word.Length + 1 )
+			if ( result.Length == 0 || result.EndsWith("\n") || charactersOnRect > length + word.Length + 1 )
 			{
 				if (result.Length == 0 || result.EndsWith("\n"))
 				{

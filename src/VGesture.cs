@@ -69,7 +69,9 @@ public class VGesture: MonoBehaviour
 	/// </summary>
 	public void Unregister(Behavior b)
 	{
-		_Targets.Remove(b);
+		foreach (var it in _Layers) {
+			it.Behaviors.Remove(b);
+		}
 	}
 
 	public string PrintStack(string s)

@@ -106,6 +106,29 @@ namespace NetworkTests
 		}
 	}
 	
+	public class DownloadTests : ServerTest
+	{
+		[Fact]
+		public void APreloadThatStopsForANextCheckLeavesTheChecksStatus()
+		{
+			WriteTable("{\"2/105\": {\"next_gstory_type_id\": \"2\", \"next_scenario_id\": \"106\"}}");
+			VStoryDownload download = new VStoryDownload();
+			download.CheckWritableStorage(new[] { CacheDir });
+			download.SetConfig(VConfig.Factory("{\"domain\": \"" + BaseUrl + "\", \"dlap_uid\": \"u1\"}"));
+			ManualResetEventSlim checkedNext = new ManualResetEventSlim();
+			download.OnCheckedNextStory += c => checkedNext.Set();
+			
+			// 106 is not on the server, so the preload waits a second before it tries again
+			download.PreDownloadStories("2", "105");
+			SpinWait.SpinUntil(() => { lock(Server.Requests) return Server.Requests.Exists(r => r.Contains("script/2/106.dat")); }, 5000);
+			download.CheckNextStory("2", "105", null);
+			Assert.True(checkedNext.Wait(5000));
+			Thread.Sleep(1500);
+			
+			Assert.False(download.IsError());
+		}
+	}
+	
 	public class ApiClientTests : ServerTest
 	{
 		[Fact]

@@ -38,7 +38,9 @@ public class RuleTests
 
 	class LabelScript : MonoBehaviour
 	{
-		void OnGUI() { VGuiLabel.Show(new Rect(0, 0, 50, 100), "abcdefghij", new GUIStyle { fontSize = 10 }); }
+		public Rect Rect = new Rect(0, 0, 50, 100);
+		public TextAnchor Alignment;
+		void OnGUI() { VGuiLabel.Show(Rect, "abcdefghij", new GUIStyle { fontSize = 10, alignment = Alignment }); }
 	}
 
 	[Fact]
@@ -51,6 +53,43 @@ public class RuleTests
 		List<GUI.Drawing> glyphs = EngineHost.Drawn.ToList();
 		Assert.All(glyphs, g => Assert.True(g.Rect.x < 50));
 		Assert.Equal(new[] { 0f, 0f, 0f, 0f, 0f, 12f, 12f, 12f, 12f, 12f }, glyphs.Select(g => g.Rect.y).ToArray());
+		EngineHost.Reset();
+	}
+
+	[Fact]
+	public void LabelMovesShortTextDownByItsAlignmentAndDrawsNothingInARectNarrowerThanAGlyph()
+	{
+		EngineHost.Reset();
+		VGuiLabel.AreOneByteCharacters = false;
+		LabelScript label = new GameObject("label").AddComponent<LabelScript>();
+		// ten glyphs at five a line count as three lines of 12, so 36 of the rect's 100
+		float[] top = new[] { TextAnchor.MiddleLeft, TextAnchor.LowerLeft }.Select(a => {
+			label.Alignment = a;
+			EngineHost.Frame();
+			return EngineHost.Drawn[0].Rect.y;
+		}).ToArray();
+		Assert.Equal(new[] { 32f, 64f }, top);
+
+		label.Rect = new Rect(0, 0, 5, 100);
+		EngineHost.Frame();
+		Assert.Empty(EngineHost.Drawn);
+		Assert.DoesNotContain(EngineHost.Output, line => line.Contains("Exception"));
+		EngineHost.Reset();
+	}
+
+	class FirstDialog : BaseDialog {}
+	class SecondDialog : BaseDialog {}
+
+	[Fact]
+	public void ADialogsSingletonIsTheOneOfItsOwnType()
+	{
+		EngineHost.Reset();
+		GameObject dialogs = new GameObject("dialogs");
+		FirstDialog first = dialogs.AddComponent<FirstDialog>();
+		SecondDialog second = dialogs.AddComponent<SecondDialog>();
+		Assert.Same(second, SecondDialog.Singleton<SecondDialog>());
+		Assert.Same(first, FirstDialog.Singleton<FirstDialog>());
+		Assert.Same(second, SecondDialog.Singleton<SecondDialog>());
 		EngineHost.Reset();
 	}
 

@@ -138,7 +138,10 @@ public class StoryJobTests
 		{
 			p.Until(() => p.Text != null);
 			p.TapUntil(() => NSelectorDialog.Singleton().IsShown());
+			// with no sound player in the scene the pick still plays the select sound
+			Object.Destroy(Object.FindObjectOfType(typeof(SoundEffectPlayer)));
 			p.Do("send NSelectorDialog OnPress0");
+			Assert.True(p.Printed("AudioSource.Play: se_03"));
 			p.ReadUntil("A week later");
 			lock (p.Server.Requests) Assert.Single(p.Server.Requests, r => r.Contains("/script/1/110000012.dat"));
 

@@ -185,7 +185,7 @@ namespace Calbezo
 		/// <summary>
 		/// Asks the server for follow-on scenarios and caches them in the background. It raises no
 		/// events; the outcome shows only in Status. Starting another download, a next check or
-		/// ClearWork changes Status and stops the loop.
+		/// ClearWork changes Status and stops the loop, and the preload then leaves Status to them.
 		/// </summary>
 		public void PreDownloadStories(string type, string id)
 		{
@@ -213,7 +213,7 @@ namespace Calbezo
 				}
 				
 				if(dic == null) {
-					Status = DownloadStatus.Error;
+					if(Status == DownloadStatus.DoingPreload) Status = DownloadStatus.Error;
 					return;
 				}
 				
@@ -250,6 +250,7 @@ namespace Calbezo
 					}
 				}
 				
+				if(Status != DownloadStatus.DoingPreload) return;
 				if(queue.Count == 0) {
 					Status = DownloadStatus.None;
 				} else {
