@@ -33,7 +33,7 @@ public class ScrollEffect : MonoBehaviour
 		if (s == ScrollType.B2T || s == ScrollType.T2B)
 		{
 			Rect r = GuiConfig.Singleton().BackgroundRect;
-			if (_Texture != null) { Destroy(_Texture); }
+			Off();
 			_Texture = MergeTexture(ta, tb);
 			if (_Texture == null) { return; }
 

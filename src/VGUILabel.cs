@@ -114,9 +114,10 @@ internal class VGuiLabel
 		float length = -1;
 		foreach (string word in words)
 		{
-			if ( result.Length == 0 || result.EndsWith("\n") || charactersOnRect > length + word.Length + 1 )
+			bool lineStart = result.Length == 0 || result.EndsWith("\n");
+			if ( lineStart || charactersOnRect > length + word.Length + 1 )
 			{
-				if (result.Length == 0 || result.EndsWith("\n"))
+				if (lineStart)
 				{
 					result += word;
 					length = word.Length;
